@@ -1,0 +1,66 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace ProMISe.Custom
+{
+    /// <summary>
+    /// Dictionary plus linked list: lookup by key and iteration in insertion order. Items are
+    /// yielded as (value, key) tuples.
+    /// </summary>
+    public class LinkedHashMap<T, U> : IEnumerable<Tuple<U, T>>
+    {
+        private readonly Dictionary<T, LinkedListNode<Tuple<U, T>>> D = new Dictionary<T, LinkedListNode<Tuple<U, T>>>();
+        private readonly LinkedList<Tuple<U, T>> LL = new LinkedList<Tuple<U, T>>();
+
+        public U this[T key]
+        {
+            get
+            {
+                // A missing key returns default(U) instead of throwing.
+                return !D.ContainsKey(key) ? default : D[key].Value.Item1;
+            }
+            set
+            {
+                // Reassigning an existing key moves it to the end of the order.
+                if (D.ContainsKey(key)) //Updating a key's position would be O(n), so just remove and add the node.
+                    LL.Remove(D[key]);
+                D[key] = new LinkedListNode<Tuple<U, T>>(Tuple.Create(value, key));
+                LL.AddLast(D[key]);
+            }
+        }
+
+        public bool ContainsKey(T k)
+        {
+            return D.ContainsKey(k);
+        }
+
+        /// <summary>
+        /// Return the first Value and remove the value from the map.
+        /// </summary>
+        public U PopFirst()
+        {
+            // The map must not be empty, because First is null on an empty list and the removal
+            // throws.
+            LinkedListNode<Tuple<U, T>> node = LL.First;
+            LL.Remove(node);
+            D.Remove(node.Value.Item2);
+            return node.Value.Item1;
+        }
+
+        public IEnumerator<Tuple<U, T>> GetEnumerator()
+        {
+            return LL.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        /// <summary>
+        /// D and LL always hold the same entries, so either count is valid.
+        /// </summary>
+        public int Count => D.Count;
+    }
+}
