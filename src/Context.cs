@@ -10,7 +10,6 @@ using ProMISe.Entities;
 using ProMISe.Json;
 using Xamarin.Forms;
 using ProMISe.Custom;
-using Java.Security;
 using System.Security.Cryptography;
 using System.Net.WebSockets;
 using System.Security.Cryptography.X509Certificates;

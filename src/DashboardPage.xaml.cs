@@ -609,7 +609,7 @@ namespace ProMISe
 
                     // The demo alert's cancel button is the one that opens the site, so
                     // DisplayAlert returning false means open the browser.
-                    if (context.DemoMode && result == SendService.SendResult.SENT)
+                    if (context.DemoMode && result == SendService.SendResult.OK)
                     {
                         if (!await DisplayAlert(translations["main_demo_registration_sent_alert_title"],
                             translations["main_demo_registration_sent_message"],

@@ -10,6 +10,7 @@ namespace ProMISe.Custom
         /// </summary>
         public static void Log(string text, [CallerMemberName] string callerMemberName = "")
         {
+            Console.Error.WriteLine($"[{callerMemberName}] {text}");
         }
 
         /// <summary>
@@ -17,6 +18,7 @@ namespace ProMISe.Custom
         /// </summary>
         public static void Log(string text, Exception e, [CallerMemberName] string callerMemberName = "")
         {
+            Console.Error.WriteLine($"[{callerMemberName}] {text}: {e}");
         }
     }
 }

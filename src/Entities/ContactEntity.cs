@@ -11,7 +11,7 @@ namespace ProMISe.Entities {
     /// name given in its attribute.
     /// </summary>
     [Table("Contacts")]
-    public class ContactEntity : Entity<ContactEntity>, INotifyPropertyChanged {
+    public class ContactEntity : Entity<ContactEntity>, IEntity, INotifyPropertyChanged {
         [Column("name")]
         public string Name { get; set; }
 

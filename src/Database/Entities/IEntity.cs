@@ -1,0 +1,7 @@
+namespace ProMISe.Database.Entities
+{
+    public interface IEntity
+    {
+        int Id { get; set; }
+    }
+}

@@ -1,0 +1,644 @@
+// Stand-in for the Android device and its screen: runs an activity on one UI thread, shows the
+// Xamarin.Forms pages as text and takes the console commands of the README.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Switch = Xamarin.Forms.Switch;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Stubs.Host
+{
+    /// <summary>
+    /// Something on the screen that waits for `yes` or `no`: an alert, a dialog or a permission prompt.
+    /// </summary>
+    public class Prompt
+    {
+        public Prompt(string text, Action<bool> answer)
+        {
+            Text = text;
+            Answer = answer;
+        }
+
+        public string Text { get; }
+
+        public Action<bool> Answer { get; }
+    }
+
+    public class AndroidHost : IDisposable, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        public const double ScreenWidth = 360;
+        public const double ScreenHeight = 640;
+
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly Thread uiThread;
+        private readonly TextWriter output;
+        private readonly List<Prompt> prompts = new List<Prompt>();
+        private readonly HashSet<ScrollView> scrollViews = new HashSet<ScrollView>();
+        private readonly List<IDisposable> subscriptions = new List<IDisposable>();
+        private (string Source, TaskCompletionSource<string> Answer)? fileRequest;
+        private Application application;
+        private Android.App.Activity activity;
+        private Page shownPage;
+        private int busy;
+        private int requestsInFlight;
+        private long lastWork = Environment.TickCount64;
+
+        public AndroidHost(TextWriter output, CultureInfo culture = null)
+        {
+            Current = this;
+            this.output = output;
+            uiThread = new Thread(Loop) { IsBackground = true, Name = "UI" };
+            if (culture != null)
+            {
+                uiThread.CurrentCulture = culture;
+                uiThread.CurrentUICulture = culture;
+            }
+            uiThread.Start();
+            subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(this));
+        }
+
+        public static AndroidHost Current { get; private set; }
+
+        public bool IsUiThread => Thread.CurrentThread == uiThread;
+
+        public string AppVersion { get; private set; }
+
+        public Application Application => application;
+
+        /// <summary>
+        /// The page on the screen: the current page of the main page's navigation stack.
+        /// </summary>
+        public Page CurrentPage => application?.MainPage is NavigationPage navigation ? navigation.CurrentPage : application?.MainPage;
+
+        public IReadOnlyList<Prompt> Prompts => prompts;
+
+        /// <summary>
+        /// Runs the activity's OnCreate and OnResume, as Android starts an app.
+        /// </summary>
+        public void Launch(Android.App.Activity activity)
+        {
+            this.activity = activity;
+            AppVersion = activity.GetType().Assembly.GetName().Version?.ToString(3);
+            Run(() =>
+            {
+                activity.PerformCreate(new Android.OS.Bundle());
+                activity.PerformResume();
+            });
+        }
+
+        public void Print(string line)
+        {
+            lock (output)
+            {
+                output.WriteLine(line);
+                output.Flush();
+            }
+        }
+
+        public void Post(Action action)
+        {
+            Interlocked.Increment(ref busy);
+            queue.Add(action);
+        }
+
+        public void Open(Prompt prompt)
+        {
+            lock (prompts)
+            {
+                prompts.Add(prompt);
+            }
+            Print(prompt.Text);
+        }
+
+        public Task<string> AskFile(string source)
+        {
+            var answer = new TaskCompletionSource<string>();
+            fileRequest = (source, answer);
+            Print(source + " waiting for an image: file PATH");
+            return answer.Task;
+        }
+
+        /// <summary>
+        /// Called by LoadApplication: from now on the application's pages are on the screen.
+        /// </summary>
+        public void Show(Application application)
+        {
+            this.application = application;
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
+                Open(new Prompt($"ALERT {args.Title}: {args.Message} [{args.Accept ?? args.Cancel}{(args.Accept == null ? "" : "/" + args.Cancel)}]",
+                    yes => args.SetResult(yes && args.Accept != null))));
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    MainPageChanged();
+                }
+            };
+            MainPageChanged();
+        }
+
+        private void MainPageChanged()
+        {
+            if (application.MainPage is NavigationPage navigation)
+            {
+                navigation.Pushed += (sender, e) => PageChanged();
+                navigation.Popped += (sender, e) => PageChanged();
+                navigation.PoppedToRoot += (sender, e) => PageChanged();
+            }
+            PageChanged();
+        }
+
+        private void PageChanged()
+        {
+            Page page = CurrentPage;
+            if (page == shownPage)
+            {
+                return;
+            }
+            shownPage?.SendDisappearing();
+            shownPage = page;
+            Render();
+            application.MainPage.SendAppearing();
+            page?.SendAppearing();
+            Print("PAGE " + page?.Title);
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread and waits until the app is idle again.
+        /// </summary>
+        public void Run(Action action)
+        {
+            Post(action);
+            WaitIdle();
+        }
+
+        /// <summary>
+        /// Reads a value on the UI thread.
+        /// </summary>
+        public T Read<T>(Func<T> read)
+        {
+            var result = new TaskCompletionSource<T>();
+            Post(() =>
+            {
+                try
+                {
+                    result.SetResult(read());
+                }
+                catch (Exception e)
+                {
+                    result.SetException(e);
+                }
+            });
+            return result.Task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Idle: no UI work queued or running for a while and no HTTP request under way.
+        /// </summary>
+        public void WaitIdle(int timeoutMilliseconds = 30000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < timeoutMilliseconds)
+            {
+                Thread.Sleep(20);
+                if (Volatile.Read(ref busy) == 0 && Volatile.Read(ref requestsInFlight) == 0
+                    && Environment.TickCount64 - Interlocked.Read(ref lastWork) > 400)
+                {
+                    return;
+                }
+            }
+        }
+
+        private void Loop()
+        {
+            SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext(this));
+            foreach (Action action in queue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    action();
+                    Render();
+                }
+                catch (Exception e)
+                {
+                    Print("CRASH " + e);
+                }
+                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
+                Interlocked.Decrement(ref busy);
+            }
+        }
+
+        private class UiSynchronizationContext : SynchronizationContext
+        {
+            private readonly AndroidHost host;
+
+            public UiSynchronizationContext(AndroidHost host)
+            {
+                this.host = host;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => host.Post(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (host.IsUiThread)
+                {
+                    d(state);
+                    return;
+                }
+                host.Read(() =>
+                {
+                    d(state);
+                    return true;
+                });
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        /// <summary>
+        /// What a renderer does: every element of the shown page is platform-enabled, scroll
+        /// requests are carried out and the page is laid out on the screen.
+        /// </summary>
+        private void Render()
+        {
+            Page page = CurrentPage;
+            if (page == null)
+            {
+                return;
+            }
+            bool enabled = false;
+            foreach (Element element in new Element[] { application.MainPage }.Concat(Descendants(page, false)))
+            {
+                if (element is VisualElement visual && !visual.IsPlatformEnabled)
+                {
+                    visual.IsPlatformEnabled = true;
+                    enabled = true;
+                }
+                if (element is ScrollView scrollView && scrollViews.Add(scrollView))
+                {
+                    scrollView.ScrollToRequested += (sender, e) =>
+                    {
+                        ScrollTo(scrollView, e.ScrollY);
+                        scrollView.SendScrollFinished();
+                    };
+                }
+            }
+            var screen = new Rectangle(0, 0, ScreenWidth, ScreenHeight);
+            if (page.Bounds != screen)
+            {
+                page.Layout(screen);
+            }
+            else if (enabled)
+            {
+                page.ForceLayout();
+            }
+        }
+
+        private static void ScrollTo(ScrollView scrollView, double y)
+        {
+            double content = scrollView.Content?.Height ?? 0;
+            scrollView.SetScrolledPosition(0, Math.Max(0, Math.Min(y, content - scrollView.Height)));
+        }
+
+        /// <summary>
+        /// The element and what it holds, in screen order; only visible ones when asked.
+        /// </summary>
+        private static IEnumerable<Element> Descendants(Element element, bool visibleOnly)
+        {
+            if (visibleOnly && element is VisualElement visual && !visual.IsVisible)
+            {
+                yield break;
+            }
+            yield return element;
+            foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                foreach (Element descendant in Descendants(child, visibleOnly))
+                {
+                    yield return descendant;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The x:Name of each named element of the page.
+        /// </summary>
+        private static Dictionary<object, string> Names(Page page)
+        {
+            var names = new Dictionary<object, string>();
+            for (Type type = page.GetType(); type != typeof(Page); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(f => f.GetCustomAttribute<System.CodeDom.Compiler.GeneratedCodeAttribute>() != null))
+                {
+                    if (field.GetValue(page) is Element element)
+                    {
+                        names[element] = field.Name;
+                    }
+                }
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// A label in a scroll view shows only while it is inside the view's visible part.
+        /// </summary>
+        private static bool OnScreen(Element element)
+        {
+            var visual = (VisualElement)element;
+            double top = 0;
+            for (Element current = element; current.Parent != null; current = current.Parent)
+            {
+                if (current.Parent is ScrollView scrollView && scrollView.Height > 0)
+                {
+                    return top + visual.Height > scrollView.ScrollY && top < scrollView.ScrollY + scrollView.Height;
+                }
+                top += ((VisualElement)current).Y;
+            }
+            return true;
+        }
+
+        private static IList Rows(ListView listView) => (IList)((ITemplatedItemsView<Cell>)listView).TemplatedItems;
+
+        private static IEnumerable<string> Texts(Cell cell) => cell switch
+        {
+            TextCell textCell => new[] { textCell.Text, textCell.Detail },
+            ViewCell viewCell => Descendants(viewCell.View, true).OfType<Label>().Select(label => label.Text),
+            _ => new string[0]
+        };
+
+        /// <summary>
+        /// The `show` command: the title, then each visible view that shows text or takes input.
+        /// </summary>
+        public List<string> Screen()
+        {
+            Page page = CurrentPage;
+            var lines = new List<string> { "PAGE " + page.Title };
+            Dictionary<object, string> names = Names(page);
+            string Name(Element element) => names.TryGetValue(element, out string name) ? $"[{name}] " : "";
+            int scrollIndex = 0;
+            foreach (Element element in Descendants(page, true))
+            {
+                switch (element)
+                {
+                    case Label label when !string.IsNullOrEmpty(label.Text) && OnScreen(label):
+                        lines.Add($"label {Name(label)}{label.Text}");
+                        break;
+                    case Button button:
+                        lines.Add($"button {Name(button)}{button.Text}{(button.IsEnabled ? "" : " (disabled)")}");
+                        break;
+                    case Entry entry:
+                        lines.Add($"entry {Name(entry)}\"{entry.Text}\" ({entry.Placeholder})");
+                        break;
+                    case Editor editor:
+                        lines.Add($"editor {Name(editor)}\"{editor.Text}\"");
+                        break;
+                    case SearchBar searchBar:
+                        lines.Add($"search {Name(searchBar)}\"{searchBar.Text}\" ({searchBar.Placeholder})");
+                        break;
+                    case Switch toggle:
+                        lines.Add($"switch {Name(toggle)}{(toggle.IsToggled ? "on" : "off")}");
+                        break;
+                    case Picker picker:
+                        IList items = picker.ItemsSource ?? (IList)picker.Items;
+                        lines.Add($"picker {Name(picker)}{picker.SelectedIndex}: " + string.Join(" | ",
+                            items.Cast<object>().Select((item, i) => $"{i} {(picker.ItemDisplayBinding == null ? item : picker.ItemsSource == null ? item : ((IList<string>)picker.Items)[i])}")));
+                        break;
+                    case DatePicker datePicker:
+                        lines.Add($"date {Name(datePicker)}{datePicker.Date:yyyy-MM-dd}");
+                        break;
+                    case ScrollView scrollView:
+                        lines.Add($"scroll {Name(scrollView)}#{scrollIndex++} y={scrollView.ScrollY:0}");
+                        break;
+                    case ListView listView:
+                        IList rows = Rows(listView);
+                        for (int i = 0; i < rows.Count; i++)
+                        {
+                            lines.Add($"row {Name(listView)}{i}: " + string.Join(" | ", Texts((Cell)rows[i]).Where(t => !string.IsNullOrEmpty(t))));
+                        }
+                        break;
+                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(view is Label):
+                        lines.Add($"tappable {Name(view)}{view.GetType().Name}");
+                        break;
+                }
+            }
+            return lines;
+        }
+
+        private VisualElement Find(string nameOrText)
+        {
+            Page page = CurrentPage;
+            Dictionary<object, string> names = Names(page);
+            List<Element> visible = Descendants(page, true).ToList();
+            return (VisualElement)(visible.FirstOrDefault(e => names.TryGetValue(e, out string name) && name == nameOrText)
+                ?? visible.FirstOrDefault(e => (e as Button)?.Text == nameOrText)
+                ?? visible.FirstOrDefault(e => (e as Label)?.Text == nameOrText && OnScreen(e)))
+                ?? throw new ArgumentException("nothing on the screen is named or reads " + nameOrText);
+        }
+
+        private static void Tap(VisualElement element)
+        {
+            if (element is Button button)
+            {
+                if (button.IsEnabled)
+                {
+                    button.SendClicked();
+                }
+                return;
+            }
+            for (Element current = element; current != null; current = current.Parent)
+            {
+                var recognizers = (current as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                if (recognizers?.Count > 0)
+                {
+                    recognizers.ForEach(recognizer => recognizer.SendTapped((View)current));
+                    return;
+                }
+            }
+            throw new ArgumentException("nothing to tap there");
+        }
+
+        private static void TapRow(ListView listView, int index)
+        {
+            var cell = (Cell)Rows(listView)[index];
+            var recognizers = cell is ViewCell viewCell
+                ? Descendants(viewCell.View, true).OfType<View>().SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(r => (v, r))).ToList()
+                : null;
+            if (recognizers?.Count > 0)
+            {
+                recognizers.ForEach(pair => pair.r.SendTapped(pair.v));
+                return;
+            }
+            listView.NotifyRowTapped(index, cell);
+        }
+
+        private void Answer(bool yes)
+        {
+            Prompt prompt;
+            lock (prompts)
+            {
+                prompt = prompts.LastOrDefault() ?? throw new InvalidOperationException("nothing asks for an answer");
+                prompts.Remove(prompt);
+            }
+            prompt.Answer(yes);
+        }
+
+        /// <summary>
+        /// Carries out one console command and waits until the app is idle; false on `quit`.
+        /// </summary>
+        public bool Execute(string line)
+        {
+            string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return true;
+            }
+            string rest = words.Length > 1 ? words[1] : "";
+            string[] args = rest.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words[0] == "quit")
+            {
+                return false;
+            }
+            var done = new TaskCompletionSource<bool>();
+            Post(() =>
+            {
+                try
+                {
+                    Command(words[0], rest, args);
+                }
+                catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is IndexOutOfRangeException || e is FormatException)
+                {
+                    Print("ERROR " + e.Message);
+                }
+            });
+            WaitIdle();
+            return true;
+        }
+
+        private void Command(string command, string rest, string[] args)
+        {
+            switch (command)
+            {
+                case "show":
+                    Screen().ForEach(Print);
+                    break;
+                case "tap":
+                    Tap(Find(rest));
+                    break;
+                case "type":
+                    VisualElement input = Find(args[0]);
+                    string text = rest.Length > args[0].Length ? rest.Substring(args[0].Length + 1) : "";
+                    if (input is DatePicker datePicker)
+                    {
+                        datePicker.Date = DateTime.Parse(text, CultureInfo.InvariantCulture);
+                    }
+                    else
+                    {
+                        ((InputView)input).Text = text;
+                    }
+                    break;
+                case "pick":
+                    VisualElement list = Find(args[0]);
+                    int index = int.Parse(args[1]);
+                    if (list is Picker picker)
+                    {
+                        picker.SelectedIndex = index;
+                    }
+                    else
+                    {
+                        TapRow((ListView)list, index);
+                    }
+                    break;
+                case "menu":
+                    var cell = (Cell)Rows((ListView)Find(args[0]))[int.Parse(args[1])];
+                    ((IMenuItemController)cell.ContextActions.First(item => item.Text == args[2])).Activate();
+                    break;
+                case "toggle":
+                    var toggle = (Switch)Find(args[0]);
+                    toggle.IsToggled = !toggle.IsToggled;
+                    break;
+                case "scroll":
+                    ScrollView scrollView = Descendants(CurrentPage, true).OfType<ScrollView>().ElementAt(int.Parse(args[0]));
+                    ScrollTo(scrollView, double.Parse(args[1], CultureInfo.InvariantCulture));
+                    break;
+                case "yes":
+                case "no":
+                    Answer(command == "yes");
+                    break;
+                case "file":
+                    var request = fileRequest ?? throw new InvalidOperationException("nothing asks for a file");
+                    fileRequest = null;
+                    request.Answer.SetResult(rest.Length == 0 ? null : Path.GetFullPath(rest));
+                    break;
+                case "back":
+                    if (!application.MainPage.SendBackButtonPressed())
+                    {
+                        Print("BACK at the first page: nothing to go back to");
+                    }
+                    break;
+                case "resume":
+                    activity.PerformPause();
+                    activity.PerformResume();
+                    break;
+                default:
+                    throw new ArgumentException("unknown command " + command);
+            }
+        }
+
+        public void Dispose()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            subscriptions.ForEach(s => s.Dispose());
+            queue.CompleteAdding();
+        }
+
+        void IObserver<DiagnosticListener>.OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+            {
+                subscriptions.Add(listener.Subscribe(this));
+            }
+        }
+
+        /// <summary>
+        /// Counts the HTTP requests under way, so idle waits for their answers.
+        /// </summary>
+        void IObserver<KeyValuePair<string, object>>.OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+            {
+                Interlocked.Increment(ref requestsInFlight);
+            }
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+            {
+                Interlocked.Decrement(ref requestsInFlight);
+                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
+            }
+        }
+
+        void IObserver<DiagnosticListener>.OnCompleted()
+        {
+        }
+
+        void IObserver<DiagnosticListener>.OnError(Exception error)
+        {
+        }
+
+        void IObserver<KeyValuePair<string, object>>.OnCompleted()
+        {
+        }
+
+        void IObserver<KeyValuePair<string, object>>.OnError(Exception error)
+        {
+        }
+    }
+}
