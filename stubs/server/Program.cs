@@ -143,7 +143,7 @@ app.MapPost(A + "account/trusted/devices/login", async (HttpContext c) =>
     return Results.Json(new { newSecret, tokens = new[] { Jwt(d, u) } });
 });
 
-// ---- App (promise) servers: the Host header says which server; the bearer says which enterprise ----
+// ---- App servers: the Host header says which server; the bearer says which enterprise ----
 const string P = "/promise-api/api/v1/";
 
 app.MapGet(P + "config/getknownenterpriseids", (HttpContext c) =>
