@@ -586,7 +586,7 @@ namespace ProMISe
             Logger.Log("Clearing screen");
             // Counts are read again after sending, because sending can change the numbers of
             // queued events and drafts.
-            mainPageViewModel.ReadyToSendCount = EventEntity.Count(false);
+            mainPageViewModel.QueueCount = EventEntity.Count(false);
             mainPageViewModel.DraftCount = EventEntity.Count(true);
             ClearEvent();
             mainPageViewModel.SpinnerActive = false;

@@ -175,8 +175,6 @@ namespace ProMISe
             Logger.Log("Sending registration to: " + endpoint);
             HttpResponseMessage response = await authApi.SecureJsonPostRequest(endpoint, registrationDto);
 
-            // May return null when the request fails; SendService reads StatusCode without a null
-            // check.
             return response;
         }
         

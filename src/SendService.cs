@@ -182,7 +182,7 @@ namespace ProMISe
             {
                 var response = await context.PromiseApi.SendRegistrationDto(registrationDto);
 
-                if (response.StatusCode != HttpStatusCode.OK)
+                if (response == null || response.StatusCode != HttpStatusCode.OK)
                 {
                     Logger.Log("Response was null. Deleting registration. Unable to register.");
                     return SendResult.ERROR;

@@ -119,12 +119,31 @@ namespace Stubs.Host
             Print(prompt.Text);
         }
 
-        public Task<string> AskFile(string source)
+        /// <summary>
+        /// The camera or gallery opens over the activity, which pauses until a file is given.
+        /// </summary>
+        public async Task<string> AskFile(string source)
         {
             var answer = new TaskCompletionSource<string>();
             fileRequest = (source, answer);
+            activity.PerformPause();
             Print(source + " waiting for an image: file PATH");
-            return answer.Task;
+            string path = await answer.Task;
+            Post(activity.PerformResume);
+            return path;
+        }
+
+        /// <summary>
+        /// A system prompt pauses the activity until it is answered.
+        /// </summary>
+        public async Task<bool> AskPermission(string text)
+        {
+            var answer = new TaskCompletionSource<bool>();
+            activity.PerformPause();
+            Open(new Prompt(text, answer.SetResult));
+            bool granted = await answer.Task;
+            Post(activity.PerformResume);
+            return granted;
         }
 
         /// <summary>
@@ -427,7 +446,9 @@ namespace Stubs.Host
                         }
                         break;
                     case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(view is Label):
-                        lines.Add($"tappable {Name(view)}{view.GetType().Name}");
+                        string place = view.Parent is Layout<View> layout && names.TryGetValue(layout, out string layoutName)
+                            ? $"[{layoutName} {layout.Children.IndexOf(view)}] " : Name(view);
+                        lines.Add($"tappable {place}{view.GetType().Name}");
                         break;
                 }
             }
@@ -552,6 +573,10 @@ namespace Stubs.Host
                     if (list is Picker picker)
                     {
                         picker.SelectedIndex = index;
+                    }
+                    else if (list is Layout<View> layout)
+                    {
+                        Tap(layout.Children[index]);
                     }
                     else
                     {

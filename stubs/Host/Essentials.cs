@@ -82,9 +82,8 @@ namespace Xamarin.Essentials
                 return status;
             }
 
-            var answer = new TaskCompletionSource<bool>();
-            Stubs.Host.AndroidHost.Current.Open(new Stubs.Host.Prompt($"PERMISSION allow {typeof(T).Name}? [yes/no]", answer.SetResult));
-            status = await answer.Task ? PermissionStatus.Granted : PermissionStatus.Denied;
+            status = await Stubs.Host.AndroidHost.Current.AskPermission($"PERMISSION allow {typeof(T).Name}? [yes/no]")
+                ? PermissionStatus.Granted : PermissionStatus.Denied;
             File.WriteAllText(StatusFile<T>(), status.ToString());
             return status;
         }

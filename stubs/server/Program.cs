@@ -74,6 +74,12 @@ JsonNode? Bearer(HttpContext c)
     catch (FormatException) { return null; }
 }
 
+// "down": true in the data makes the app servers drop every connection, as an unreachable server.
+app.Use(async (c, next) =>
+{
+    if (c.Request.Path.StartsWithSegments("/promise-api") && Str(Data()["down"]) == "true") { c.Abort(); return; }
+    await next();
+});
 app.Use(async (c, next) => { await next(); Console.WriteLine($"HTTP {c.Request.Method} {c.Request.Host}{c.Request.Path}{c.Request.QueryString} -> {c.Response.StatusCode}"); });
 
 // ---- Auth server ----

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Timers;
+using ProMISe;
 using ProMISe.Droid;
 using Stubs.Host;
 using Xunit;
@@ -45,6 +49,17 @@ namespace App.Tests
 
         public static Phone Start(bool emptyAppData = true, string culture = "en-US") => new Phone(emptyAppData, culture);
 
+        /// <summary>
+        /// Signed in as the demo user, past the first start's splash.
+        /// </summary>
+        public static Phone Demo() => Start().Do("tap DemoButton", "tap EnterButton", "no");
+
+        /// <summary>
+        /// The text of the named label, or null when it is not on the screen.
+        /// </summary>
+        public string Label(string name) =>
+            Show().FirstOrDefault(line => line.StartsWith($"label [{name}] "))?.Substring(name.Length + 9);
+
         public List<string> Show() => Host.Read(() => Host.Screen());
 
         public Phone Do(params string[] commands)
@@ -56,6 +71,20 @@ namespace App.Tests
             return this;
         }
 
-        public void Dispose() => Host.Dispose();
+        /// <summary>
+        /// The app's process ends: its send timer stops with it, and the machine's network is its own again.
+        /// </summary>
+        public void Dispose()
+        {
+            SendService sendService = ((ProMISe.App)Host.Application)?.Context.GetSendService();
+            if (sendService != null)
+            {
+                var timer = (Timer)typeof(SendService).GetField("timer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sendService);
+                timer.Elapsed -= (ElapsedEventHandler)Delegate.CreateDelegate(typeof(ElapsedEventHandler), sendService, "TimerElapsed");
+                timer.Stop();
+            }
+            Machine.Interfaces = NetworkInterface.GetAllNetworkInterfaces;
+            Host.Dispose();
+        }
     }
 }
