@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 namespace ProMISe
 {
@@ -17,8 +18,12 @@ namespace ProMISe
             this.authAPI = authAPI;
         }
         
-        public void PostSecure(string url, string body)
+        /// <summary>
+        /// Posts the body as given, with the JWT, through the AuthAPI.
+        /// </summary>
+        public async void PostSecure(string url, string body)
         {
+            await authAPI.SecureJsonPostRequest(url, new JRaw(body));
         }
     }
 }

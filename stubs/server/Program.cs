@@ -85,7 +85,7 @@ app.Use(async (c, next) => { await next(); Console.WriteLine($"HTTP {c.Request.M
 // ---- Auth server ----
 const string A = "/auth-api/api/v1/";
 
-app.MapGet("/iosversion/api/v1/getappversion", () => Results.Text(Str(Data()["iosVersion"]) ?? "2.0"));
+app.MapGet("/iosversion/api/v1/getappversion", () => Str(Data()["iosVersion"]) is { } v ? Results.Text(v) : Results.NotFound());
 
 app.MapPost(A + "user/login", async (HttpContext c) =>
 {

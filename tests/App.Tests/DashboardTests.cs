@@ -13,7 +13,7 @@ namespace App.Tests
 {
     public class DashboardTests
     {
-        private static readonly string Photo = Path.Combine(Path.GetTempPath(), "app-tests-photo.png");
+        public static readonly string Photo = Path.Combine(Path.GetTempPath(), "app-tests-photo.png");
 
         static DashboardTests()
         {

@@ -84,6 +84,7 @@ namespace App.Tests
                 timer.Stop();
             }
             Machine.Interfaces = NetworkInterface.GetAllNetworkInterfaces;
+            Com.Google.Android.Play.Core.Appupdate.AppUpdateManagerFactory.OfferImmediateUpdate = false;
             Host.Dispose();
         }
     }
