@@ -5,11 +5,13 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using Switch = Xamarin.Forms.Switch;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -33,7 +35,43 @@ namespace Stubs.Host
         public Action<bool> Answer { get; }
     }
 
-    public class AndroidHost : IDisposable, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    /// <summary>
+    /// Counts the app's HTTP requests under way, from the moment a request is sent until its
+    /// answer is read, so idle waits for their answers.
+    /// </summary>
+    public class HttpRequests : EventListener
+    {
+        private static int inFlight;
+        private static long lastStop;
+        private static readonly HttpRequests Listener = new HttpRequests();
+
+        public static int InFlight => Volatile.Read(ref inFlight);
+
+        public static long LastStop => Interlocked.Read(ref lastStop);
+
+        protected override void OnEventSourceCreated(EventSource eventSource)
+        {
+            if (eventSource.Name == "System.Net.Http")
+            {
+                EnableEvents(eventSource, EventLevel.Informational);
+            }
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e)
+        {
+            if (e.EventName == "RequestStart")
+            {
+                Interlocked.Increment(ref inFlight);
+            }
+            else if (e.EventName == "RequestStop")
+            {
+                Interlocked.Exchange(ref lastStop, Environment.TickCount64);
+                Interlocked.Decrement(ref inFlight);
+            }
+        }
+    }
+
+    public class AndroidHost : IDisposable
     {
         public const double ScreenWidth = 360;
         public const double ScreenHeight = 640;
@@ -43,19 +81,19 @@ namespace Stubs.Host
         private readonly TextWriter output;
         private readonly List<Prompt> prompts = new List<Prompt>();
         private readonly HashSet<ScrollView> scrollViews = new HashSet<ScrollView>();
-        private readonly List<IDisposable> subscriptions = new List<IDisposable>();
         private (string Source, TaskCompletionSource<string> Answer)? fileRequest;
         private Application application;
         private Android.App.Activity activity;
         private Page shownPage;
         private int busy;
-        private int requestsInFlight;
         private long lastWork = Environment.TickCount64;
+        private volatile bool disposed;
 
         public AndroidHost(TextWriter output, CultureInfo culture = null)
         {
             Current = this;
             this.output = output;
+            RuntimeHelpers.RunClassConstructor(typeof(HttpRequests).TypeHandle);
             uiThread = new Thread(Loop) { IsBackground = true, Name = "UI" };
             if (culture != null)
             {
@@ -63,7 +101,6 @@ namespace Stubs.Host
                 uiThread.CurrentUICulture = culture;
             }
             uiThread.Start();
-            subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(this));
         }
 
         public static AndroidHost Current { get; private set; }
@@ -104,8 +141,16 @@ namespace Stubs.Host
             }
         }
 
+        /// <summary>
+        /// Queues work for the UI thread; once the host is disposed the app's process has ended
+        /// and nothing more runs.
+        /// </summary>
         public void Post(Action action)
         {
+            if (disposed)
+            {
+                return;
+            }
             Interlocked.Increment(ref busy);
             queue.Add(action);
         }
@@ -229,8 +274,8 @@ namespace Stubs.Host
             while (watch.ElapsedMilliseconds < timeoutMilliseconds)
             {
                 Thread.Sleep(20);
-                if (Volatile.Read(ref busy) == 0 && Volatile.Read(ref requestsInFlight) == 0
-                    && Environment.TickCount64 - Interlocked.Read(ref lastWork) > 400)
+                if (Volatile.Read(ref busy) == 0 && HttpRequests.InFlight == 0
+                    && Environment.TickCount64 - Math.Max(Interlocked.Read(ref lastWork), HttpRequests.LastStop) > 400)
                 {
                     return;
                 }
@@ -622,48 +667,7 @@ namespace Stubs.Host
         public void Dispose()
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-            subscriptions.ForEach(s => s.Dispose());
-            queue.CompleteAdding();
-        }
-
-        void IObserver<DiagnosticListener>.OnNext(DiagnosticListener listener)
-        {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-            {
-                subscriptions.Add(listener.Subscribe(this));
-            }
-        }
-
-        /// <summary>
-        /// Counts the HTTP requests under way, so idle waits for their answers.
-        /// </summary>
-        void IObserver<KeyValuePair<string, object>>.OnNext(KeyValuePair<string, object> e)
-        {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
-            {
-                Interlocked.Increment(ref requestsInFlight);
-            }
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-            {
-                Interlocked.Decrement(ref requestsInFlight);
-                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
-            }
-        }
-
-        void IObserver<DiagnosticListener>.OnCompleted()
-        {
-        }
-
-        void IObserver<DiagnosticListener>.OnError(Exception error)
-        {
-        }
-
-        void IObserver<KeyValuePair<string, object>>.OnCompleted()
-        {
-        }
-
-        void IObserver<KeyValuePair<string, object>>.OnError(Exception error)
-        {
+            disposed = true;
         }
     }
 }
