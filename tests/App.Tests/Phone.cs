@@ -29,6 +29,7 @@ namespace App.Tests
         }
 
         private readonly StringWriter output = new StringWriter();
+        private readonly HashSet<SendService> sendServices = new HashSet<SendService>();
 
         private Phone(bool emptyAppData, string culture)
         {
@@ -67,17 +68,22 @@ namespace App.Tests
             foreach (string command in commands)
             {
                 Host.Execute(command);
+                SendService sendService = ((ProMISe.App)Host.Application).Context.GetSendService();
+                if (sendService != null)
+                {
+                    sendServices.Add(sendService);
+                }
             }
             return this;
         }
 
         /// <summary>
-        /// The app's process ends: its send timer stops with it, and the machine's network is its own again.
+        /// The app's process ends: its send timers stop with it, and the machine's network is its own again.
         /// </summary>
         public void Dispose()
         {
-            SendService sendService = ((ProMISe.App)Host.Application)?.Context.GetSendService();
-            if (sendService != null)
+            sendServices.Add(((ProMISe.App)Host.Application).Context.GetSendService());
+            foreach (SendService sendService in sendServices.Where(service => service != null))
             {
                 var timer = (Timer)typeof(SendService).GetField("timer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sendService);
                 timer.Elapsed -= (ElapsedEventHandler)Delegate.CreateDelegate(typeof(ElapsedEventHandler), sendService, "TimerElapsed");
