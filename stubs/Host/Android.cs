@@ -124,7 +124,7 @@ namespace Android.App
 {
     public class Application : Android.Content.Context
     {
-        public static Android.Content.Context Context { get; internal set; } = new Application();
+        public static Android.Content.Context Context { get; } = new Application();
     }
 
     /// <summary>

@@ -116,8 +116,6 @@ namespace Stubs.Host
         /// </summary>
         public Page CurrentPage => application?.MainPage is NavigationPage navigation ? navigation.CurrentPage : application?.MainPage;
 
-        public IReadOnlyList<Prompt> Prompts => prompts;
-
         /// <summary>
         /// Runs the activity's OnCreate and OnResume, as Android starts an app.
         /// </summary>
@@ -473,9 +471,7 @@ namespace Stubs.Host
                         lines.Add($"switch {Name(toggle)}{(toggle.IsToggled ? "on" : "off")}");
                         break;
                     case Picker picker:
-                        IList items = picker.ItemsSource ?? (IList)picker.Items;
-                        lines.Add($"picker {Name(picker)}{picker.SelectedIndex}: " + string.Join(" | ",
-                            items.Cast<object>().Select((item, i) => $"{i} {(picker.ItemDisplayBinding == null ? item : picker.ItemsSource == null ? item : ((IList<string>)picker.Items)[i])}")));
+                        lines.Add($"picker {Name(picker)}{picker.SelectedIndex}: " + string.Join(" | ", picker.Items.Select((item, i) => $"{i} {item}")));
                         break;
                     case DatePicker datePicker:
                         lines.Add($"date {Name(datePicker)}{datePicker.Date:yyyy-MM-dd}");

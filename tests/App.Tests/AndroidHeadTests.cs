@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using Com.Google.Android.Play.Core.Appupdate;
 using ProMISe;
 using Xunit;
@@ -31,12 +32,12 @@ namespace App.Tests
         [InlineData("2.4.1", "2.4.1")]
         [InlineData(null, "2.0")]
         [InlineData("soon", "2.0")]
-        public void TheIosVersionComesFromTheServerOrIsTwo(string served, string version)
+        public async Task TheIosVersionComesFromTheServerOrIsTwo(string served, string version)
         {
             using (ServerData.Change(data => data["iosVersion"] = served))
             using (Phone phone = Phone.Start())
             {
-                Assert.Equal(new Version(version), Context(phone).GetIosVersion().Result);
+                Assert.Equal(new Version(version), await Context(phone).GetIosVersion());
             }
         }
 
