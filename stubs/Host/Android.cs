@@ -27,8 +27,7 @@ namespace Android.Content
     public enum DialogButtonType
     {
         Positive = -1,
-        Negative = -2,
-        Neutral = -3
+        Negative = -2
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -67,8 +66,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        R = 30,
-        S = 31,
         Tiramisu = 33
     }
 

@@ -21,10 +21,7 @@ namespace Xamarin.Essentials
 
     public enum NetworkAccess
     {
-        Unknown,
-        None,
         Local,
-        ConstrainedInternet,
         Internet
     }
 
@@ -40,9 +37,7 @@ namespace Xamarin.Essentials
     {
         Unknown,
         Denied,
-        Disabled,
-        Granted,
-        Restricted
+        Granted
     }
 
     /// <summary>

@@ -8,7 +8,6 @@ namespace Com.Google.Android.Play.Core.Install.Model
 {
     public static class UpdateAvailability
     {
-        public const int Unknown = 0;
         public const int UpdateNotAvailable = 1;
         public const int UpdateAvailable = 2;
         public const int DeveloperTriggeredUpdateInProgress = 3;
@@ -16,7 +15,6 @@ namespace Com.Google.Android.Play.Core.Install.Model
 
     public static class AppUpdateType
     {
-        public const int Flexible = 0;
         public const int Immediate = 1;
     }
 }

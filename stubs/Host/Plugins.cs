@@ -13,7 +13,6 @@ namespace Plugin.Media.Abstractions
 {
     public enum PhotoSize
     {
-        Full,
         MaxWidthHeight
     }
 
@@ -95,12 +94,9 @@ namespace Plugin.Connectivity.Abstractions
 {
     public enum ConnectionType
     {
-        Cellular,
         WiFi,
         Desktop,
-        Wimax,
-        Other,
-        Bluetooth
+        Other
     }
 
     public interface IConnectivity
