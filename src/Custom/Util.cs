@@ -171,7 +171,7 @@ namespace ProMISe.Custom
 				{ "DescriptionEditorTextColor", Color.Black },
 				{ "DescriptionEditorBackgroundColor", Color.White },
 				{ "TreePageBackgroundColor", Color.White },
-				{ "TreeAvailableBackground", Color.White },
+				{ "TreeAvailableBackgroundColor", Color.White },
 				{ "TreeAvailableButtonColor", Color.LightGray },
 				{ "TreeSelectedBackgroundColor", Color.FromHex("#F5F5F5") },
 				{ "TreeSelectedButtonColor", Color.LightGray },
