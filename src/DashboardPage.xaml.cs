@@ -849,7 +849,7 @@ namespace ProMISe
         {
             Logger.Log("Opening website");
             String url;
-            if (context.AppInit.LogoUrl == null || String.IsNullOrWhiteSpace(context.AppInit.LogoUrl))
+            if (context.AppInit?.LogoUrl == null || String.IsNullOrWhiteSpace(context.AppInit.LogoUrl))
             {
                 //If we don't have a logo URL we want to open this page
                 url = "https://www.vendor.example";
