@@ -439,12 +439,31 @@ namespace Stubs.Host
         };
 
         /// <summary>
+        /// A bundled image by its file name, an image from a stream by its size.
+        /// </summary>
+        private static string Describe(ImageSource source)
+        {
+            if (source is StreamImageSource streamSource)
+            {
+                using Stream stream = streamSource.Stream(CancellationToken.None).Result;
+                var bytes = new MemoryStream();
+                stream.CopyTo(bytes);
+                return $"image of {bytes.Length} bytes";
+            }
+            return ((FileImageSource)source).File;
+        }
+
+        /// <summary>
         /// The `show` command: the title, then each visible view that shows text or takes input.
         /// </summary>
         public List<string> Screen()
         {
             Page page = CurrentPage;
             var lines = new List<string> { "PAGE " + page.Title };
+            if (page.BackgroundImageSource != null)
+            {
+                lines.Add("background " + Describe(page.BackgroundImageSource));
+            }
             Dictionary<object, string> names = Names(page);
             string Name(Element element) => names.TryGetValue(element, out string name) ? $"[{name}] " : "";
             int scrollIndex = 0;
