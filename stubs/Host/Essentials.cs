@@ -72,7 +72,7 @@ namespace Xamarin.Essentials
         public static async Task<PermissionStatus> RequestAsync<T>() where T : BasePermission, new()
         {
             PermissionStatus status = await CheckStatusAsync<T>();
-            if (status != PermissionStatus.Unknown)
+            if (status == PermissionStatus.Granted)
             {
                 return status;
             }
