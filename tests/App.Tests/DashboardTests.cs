@@ -68,9 +68,9 @@ namespace App.Tests
         [Fact]
         public void PhotosAreAddedUpToTheMaximumAndRemovedOnConfirmation()
         {
-            using Phone phone = Phone.Demo().Do("tap PhotoButton", "yes", $"file {Photo}", "tap GalleryButton", $"file {Photo}",
+            using Phone phone = Phone.Demo().Do("tap PhotoButton", "no", "yes", "tap PhotoButton", "yes", $"file {Photo}", "tap GalleryButton", $"file {Photo}",
                 "tap PhotoButton", $"file {Photo}", "tap GalleryButton");
-            Assert.Single(phone.Output.Split('\n'), line => line.StartsWith("PERMISSION"));
+            Assert.Equal(2, phone.Output.Split('\n').Count(line => line.StartsWith("PERMISSION")));
             Assert.Contains("ALERT Too many photos", phone.Output);
             Assert.Equal(2, phone.Show().Count(line => line.StartsWith("tappable [PhotoLayout")));
             string cameraFolder = Constants.ImageSystemPath;
@@ -185,7 +185,7 @@ namespace App.Tests
         {
             using (Phone phone = Phone.Start().Do("tap DemoButton"))
             {
-                Assert.Equal(new[] { "PAGE Demo registration", "button [EnterButton] Enter" }, phone.Show());
+                Assert.Equal(new[] { "PAGE Demo registration", "background image of 69 bytes", "button [EnterButton] Enter" }, phone.Show());
                 phone.Do("tap EnterButton", "yes");
                 Assert.IsType<SettingsPage>(phone.Host.CurrentPage);
             }
@@ -195,15 +195,20 @@ namespace App.Tests
         }
 
         [Theory]
-        [InlineData("www.vendor.example", "https://www.vendor.example/")]
-        [InlineData("", "https://www.vendor.example/")]
-        [InlineData("http://example.org/site", "http://example.org/site")]
-        public void TheLogoOpensTheAppInitLink(string logoUrl, string opened)
+        [InlineData("www.vendor.example", false, "https://www.vendor.example/")]
+        [InlineData("", false, "https://www.vendor.example/")]
+        [InlineData("http://example.org/site", false, "http://example.org/site")]
+        [InlineData("http://example.org/site", true, "https://www.vendor.example/")]
+        public void TheLogoOpensTheAppInitLink(string logoUrl, bool appInitFailed, string opened)
         {
             using (ServerData.Change(data => data["appInit"]["logoUrl"] = logoUrl))
-            using (Phone phone = Phone.Demo().Do("tap LogoImage"))
             {
-                Assert.Contains("OPEN URL " + opened + Environment.NewLine, phone.Output);
+                Phone.Demo().Dispose();
+                using (ServerData.Change(data => data["down"] = appInitFailed))
+                using (Phone phone = Phone.Start(emptyAppData: false).Do("tap LogoImage"))
+                {
+                    Assert.Contains("OPEN URL " + opened + Environment.NewLine, phone.Output);
+                }
             }
         }
 

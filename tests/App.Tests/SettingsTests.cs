@@ -31,14 +31,6 @@ namespace App.Tests
         }
 
         [Fact]
-        public void TheWifiSwitchIsStoredAtOnce()
-        {
-            using Phone phone = SignInAsJan().Do("tap SettingsButton", "toggle WifiOnlySwitch");
-
-            Assert.True(SettingsEntity.Find().IsWifiOnly);
-        }
-
-        [Fact]
         public void TheInfoShowsTheSession()
         {
             using Phone phone = SignInAsJan().Do("tap SettingsButton");

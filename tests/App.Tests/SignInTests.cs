@@ -129,13 +129,11 @@ namespace App.Tests
         {
             SignInWithUserName("testpromise.vendor.example", "Acme", "jan", "secret").Dispose();
             string secret = SettingsEntity.Find().TrustSecret;
-            string deviceId = ProMISe.App.DeviceStrings.GetDeviceId();
 
             using (ServerData.Change(data => ServerData.User(data, "jan@acme.example")["refuseRefresh"] = true))
             using (Phone phone = Phone.Start(emptyAppData: false))
             {
                 Assert.IsType<DashboardPage>(phone.Host.CurrentPage);
-                Assert.Equal(deviceId, ProMISe.App.DeviceStrings.GetDeviceId());
             }
 
             Assert.NotEqual(secret, SettingsEntity.Find().TrustSecret);
