@@ -134,7 +134,8 @@ namespace ProMISe
         /// </summary>
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            string newValue = e.NewTextValue;
+            // A cleared search bar may report null, which counts as empty text.
+            string newValue = e.NewTextValue ?? string.Empty;
             
             // The visibility checks mean the view model is toggled only when the state actually
             // changes.
@@ -154,7 +155,7 @@ namespace ProMISe
             // lower-cased text, so digits match as typed. An empty string matches every row, which
             // restores the full list.
             List<ContactEntity> results = ContactEntity.Table()
-                .Where(ce => ce.Name.ToLower().Contains(e.NewTextValue.ToLower()) ||  ce.PhoneNumber.Contains(e.NewTextValue.ToLower()))
+                .Where(ce => ce.Name.ToLower().Contains(newValue.ToLower()) ||  ce.PhoneNumber.Contains(newValue.ToLower()))
                 .OrderBy(ce => ce.Name, new LowerStringComparer())
                 .ToList();
 

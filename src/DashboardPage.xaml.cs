@@ -76,15 +76,9 @@ namespace ProMISe
             Logger.Log("MainPage opening");
             mainPageViewModel.QueueCount = EventEntity.Count(false);
             mainPageViewModel.DraftCount = EventEntity.Count(true);
-            context.GetSendService().OnEventsSent += (int eventCount) =>
-            {
-                mainPageViewModel.QueueCount = eventCount;
-            };
+            context.GetSendService().OnEventsSent += SendService_OnEventsSent;
 
-            context.GetSendService().OnEventsDarft += (int eventCount) =>
-            {
-                mainPageViewModel.DraftCount = eventCount;
-            };
+            context.GetSendService().OnEventsDarft += SendService_OnEventsDraft;
             // Set the ViewModel for the Page (only visible after initializing the page?)
             BindingContext = mainPageViewModel;
 
@@ -109,17 +103,28 @@ namespace ProMISe
         }
 
         /// <summary>
-        /// This removes exactly the handlers subscribed in the constructor, apart from the two
-        /// send-service lambdas, which cannot be removed by reference.
+        /// This removes exactly the handlers subscribed in the constructor.
         /// </summary>
         public void ClearHandlers()
         {
+            context.GetSendService().OnEventsSent -= SendService_OnEventsSent;
+            context.GetSendService().OnEventsDarft -= SendService_OnEventsDraft;
             context.AppResumedEvent -= LoadSettings;
             treePage.OnTreePageApplyClicked -= ApplyTree;
             clockPage.OnClockPageApplyClicked -= ApplyTime;
             context.AccessPointChanged -= Context_AccessPointChanged;
             translations.LanguageChanged -= Translations_LanguageChanged;
             descriptionPage.OnDescriptionPageApplyClicked -= ApplyDescription;
+        }
+
+        private void SendService_OnEventsSent(int eventCount)
+        {
+            mainPageViewModel.QueueCount = eventCount;
+        }
+
+        private void SendService_OnEventsDraft(int eventCount)
+        {
+            mainPageViewModel.DraftCount = eventCount;
         }
 
         private void Translations_LanguageChanged(int languageId)
@@ -703,7 +708,8 @@ namespace ProMISe
                 draft = @event; //Target the draft in the global scope. We will be using this for sending later.
 
                 // These casts throw when a stored time is null. The catch below then reports the
-                // exception to Sentry, alerts the user and resets the screen.
+                // exception to Sentry, alerts the user, deletes the draft with its photos and
+                // resets the screen.
                 clockPage.EndDateTime = (DateTime)@event.EndTime;
                 clockPage.StartDateTime = (DateTime)@event.StartTime;
                 clockPage.OperatorTimeMinutes = @event.OperatorTime;
@@ -755,8 +761,9 @@ namespace ProMISe
                 await DisplayAlert(translations["main_page_failed_restore_event_alert_title"],
                     translations["main_page_failed_restore_event_alert_message"],
                     translations["main_page_failed_restore_event_alert_ok"]);
+                @event.Delete();
+                DatabaseManager.DeletePhotoEntities(PhotoEntity.List(@event));
                 ClearEvent();
-                DeleteDraft();
             }
         }
 

@@ -143,7 +143,8 @@ namespace ProMISe
                 // entry fields, and only when UserId parses as an integer.
                 if (info.JwtToken == null)
                 {
-                    string email = this.EmailEntry.Text;
+                    // Lower-cased and trimmed, as for the first lookup.
+                    string email = this.EmailEntry.Text?.ToLower().Trim();
                     string password = this.EmailPasswordEntry.Text;
                     
                     if (Int32.TryParse(info.UserId, out int userId))

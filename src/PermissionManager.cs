@@ -134,7 +134,7 @@ namespace ProMISe
             else
             {
                 Logger.Log("Permission denied", "CheckAndRequestStorageWritePermission");
-                await page.DisplayAlert(translations["permission_storage_write_alert_title"], translations["permission_storage_write_previously_disabled_alert_message"], translations["permission_storage_read_alert_ok"]);
+                await page.DisplayAlert(translations["permission_storage_write_alert_title"], translations["permission_storage_write_previously_disabled_alert_message"], translations["permission_storage_write_alert_ok"]);
             }
 
             return status;

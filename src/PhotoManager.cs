@@ -38,7 +38,7 @@ namespace ProMISe
             {
                 // Both the gallery and the camera path use the same limits: longest side scaled to
                 // 1280 pixels, JPEG quality 50.
-                var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                using var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                 {
                     PhotoSize = PhotoSize.MaxWidthHeight,
                     MaxWidthHeight = 1280,
@@ -51,11 +51,11 @@ namespace ProMISe
                 }
 
                 // Applies the EXIF rotation so the bytes are upright.
-                Stream stream = file.GetStreamWithImageRotatedForExternalStorage();
+                using Stream stream = file.GetStreamWithImageRotatedForExternalStorage();
                 byte[] bytes = new byte[stream.Length];
-                // A single ReadAsync is trusted to fill the whole buffer; the length is cast to
-                // int, so the stream must be under 2 GB.
-                await stream.ReadAsync(bytes, 0, (int)stream.Length);
+                // Reads until the buffer is full; the length is cast to int, so the stream must be
+                // under 2 GB.
+                await stream.ReadExactlyAsync(bytes, 0, (int)stream.Length);
 
                 return bytes;
             }
@@ -82,12 +82,20 @@ namespace ProMISe
                 return null;
             }
 
-            var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+            MediaFile file;
+            try
             {
-                PhotoSize = PhotoSize.MaxWidthHeight,
-                MaxWidthHeight = 1280,
-                CompressionQuality = 50
-            });
+                file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                {
+                    PhotoSize = PhotoSize.MaxWidthHeight,
+                    MaxWidthHeight = 1280,
+                    CompressionQuality = 50
+                });
+            }
+            catch (MediaPermissionException)
+            {
+                return null;
+            }
 
             if (file == null)
             {

@@ -177,9 +177,9 @@ namespace ProMISe
             }
 
             Logger.Log("Event entity path: " + eventEntity?.ToString());
-            RegistrationDTO registrationDto = CreateRegistrationDto(eventEntity); 
             try
             {
+                RegistrationDTO registrationDto = CreateRegistrationDto(eventEntity);
                 var response = await context.PromiseApi.SendRegistrationDto(registrationDto);
 
                 if (response == null || response.StatusCode != HttpStatusCode.OK)

@@ -20,10 +20,10 @@ namespace ProMISe.Json
         public string Base64String { get; set; }
 
         /// <summary>
-        /// Getter-only, so the value stays -1 unless the serializer can set it.
+        /// Stays -1 unless the payload carries an id.
         /// </summary>
         [JsonProperty(PropertyName = "id")]
-        public int Id { get; } = -1;
+        public int Id { get; set; } = -1;
 
         [JsonProperty(PropertyName = "registrationId")]
         public int RegistrationId { get; set; } = -1;

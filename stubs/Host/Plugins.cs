@@ -31,7 +31,7 @@ namespace Plugin.Media.Abstractions
     {
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path)
         {
@@ -41,6 +41,10 @@ namespace Plugin.Media.Abstractions
         public string Path { get; }
 
         public Stream GetStreamWithImageRotatedForExternalStorage() => new MemoryStream(File.ReadAllBytes(Path));
+
+        public void Dispose()
+        {
+        }
     }
 
     public interface IMedia

@@ -1,5 +1,6 @@
 using System.Linq;
 using ProMISe.Entities;
+using Xamarin.Forms;
 using Xunit;
 
 namespace App.Tests
@@ -49,7 +50,7 @@ namespace App.Tests
             phone.Do("type SearchBar 12");
             Assert.Equal(new[] { "Carl | 123" }, Rows(phone, "ContactsList"));
 
-            phone.Do("type SearchBar");
+            phone.Host.Run(() => ((SearchBar)phone.Host.CurrentPage.FindByName("SearchBar")).Text = null);
             Assert.Equal(3, Rows(phone, "ContactsList").Length);
             Assert.Equal(new[] { "Anna | 111" }, Rows(phone, "RecentCallsList"));
         }

@@ -141,6 +141,9 @@ namespace App.Tests
             phone.Host.WaitIdle();
             Assert.Null(phone.Label("QueueCountLabel"));
             Assert.Equal(delivered + 1, Server.Registrations().Count);
+
+            new EventEntity { Path = "1/3/7" }.Save();
+            WaitUntil(() => EventEntity.Count() == 0);
         }
 
         private static void WaitUntil(Func<bool> condition)
@@ -169,6 +172,14 @@ namespace App.Tests
             Assert.Equal(0, EventEntity.Count(true));
             Assert.Empty(PhotoEntity.List());
             Assert.Null(phone.Label("DraftCountLabel"));
+
+            var withoutTimes = new EventEntity { IsDraft = true, Path = "1/3/7" };
+            withoutTimes.Save();
+            new PhotoEntity { EventId = withoutTimes.Id, Bytes = new byte[] { 1 } }.Save();
+            phone.Do("tap SaveDraftButton", "tap ShowDraftsButton", "pick DraftsList 0", "yes");
+            Assert.Contains("ALERT Draft could not be opened", phone.Output);
+            Assert.Equal(1, EventEntity.Count(true));
+            Assert.Empty(PhotoEntity.List());
         }
 
         [Fact]

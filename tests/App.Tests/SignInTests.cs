@@ -79,7 +79,7 @@ namespace App.Tests
         [Fact]
         public void EmailWithTwoAccountsAsksWhichOneAndFetchesItsToken()
         {
-            using Phone phone = SignInWithEmail("eva@shared.example", "eva123");
+            using Phone phone = SignInWithEmail(" Eva@Shared.example", "eva123");
             Assert.Contains("picker [AccountPicker] -1: 0 Server One | 1 Server One B", phone.Show());
 
             phone.Do("tap AccountCancelButton");
