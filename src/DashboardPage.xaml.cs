@@ -78,7 +78,7 @@ namespace ProMISe
             mainPageViewModel.DraftCount = EventEntity.Count(true);
             context.GetSendService().OnEventsSent += SendService_OnEventsSent;
 
-            context.GetSendService().OnEventsDarft += SendService_OnEventsDraft;
+            context.GetSendService().OnEventsDraft += SendService_OnEventsDraft;
             // Set the ViewModel for the Page (only visible after initializing the page?)
             BindingContext = mainPageViewModel;
 
@@ -108,7 +108,7 @@ namespace ProMISe
         public void ClearHandlers()
         {
             context.GetSendService().OnEventsSent -= SendService_OnEventsSent;
-            context.GetSendService().OnEventsDarft -= SendService_OnEventsDraft;
+            context.GetSendService().OnEventsDraft -= SendService_OnEventsDraft;
             context.AppResumedEvent -= LoadSettings;
             treePage.OnTreePageApplyClicked -= ApplyTree;
             clockPage.OnClockPageApplyClicked -= ApplyTime;

@@ -31,7 +31,7 @@ namespace ProMISe
         public delegate void EventsSentDelegate(int messagesLeft);
         public delegate void EventsDraftDelegate(int draftsLeft);
         public event EventsSentDelegate OnEventsSent;
-        public event EventsDraftDelegate OnEventsDarft;
+        public event EventsDraftDelegate OnEventsDraft;
         readonly Timer timer;
         readonly Context context;
 
@@ -90,7 +90,7 @@ namespace ProMISe
                         eventEntity.Save();
                         // Invoked without a null check; with no subscriber this throws, and the
                         // catch ends the current pass.
-                        OnEventsDarft(EventEntity.Count(draft: true));
+                        OnEventsDraft(EventEntity.Count(draft: true));
                     }
 
                     OnEventsSent?.Invoke(EventEntity.Count());
