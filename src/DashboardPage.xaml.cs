@@ -516,9 +516,9 @@ namespace ProMISe
         /// <param name="e"></param>
         private async void Frame_Cancel_Tap(object sender, EventArgs e)
         {
-            if (f2.Opacity > 0)
+            if (DraftsFrame.Opacity > 0)
             {
-                await f2.FadeTo(0, 500); //Animate smoothly until opacity is 0
+                await DraftsFrame.FadeTo(0, 500); //Animate smoothly until opacity is 0
             }
 
             mainPageViewModel.DraftsVisible = false;
@@ -544,9 +544,9 @@ namespace ProMISe
             {
                 mainPageViewModel.DraftsVisible = true;
                 // The panel fades in only when it is not already fully visible.
-                if (f2.Opacity < 1)
+                if (DraftsFrame.Opacity < 1)
                 {
-                    await AnimateItem(f2, 250, 1);
+                    await AnimateItem(DraftsFrame, 250, 1);
                 }
             }
         }
