@@ -106,9 +106,9 @@ namespace ProMISe.ViewModel {
 
         public ObservableCollection<EventEntity> Drafts { get; private set; }
         public bool DraftsVisible {
-            get => queuedEventsVisible;
+            get => draftsVisible;
             set {
-                queuedEventsVisible = value;
+                draftsVisible = value;
                 AutoOnPropertyChanged();
             }
         }
@@ -155,7 +155,7 @@ namespace ProMISe.ViewModel {
         private bool treeButtonAltVisible;
         private string treeButtonAltText = "";
         private bool treeButtonTextVisible = true;
-        private bool queuedEventsVisible;
+        private bool draftsVisible;
         private bool showEnterSplash;
         private int readyToSendCount;
         private bool readyToSendCountVisible;
