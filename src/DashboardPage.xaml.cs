@@ -364,14 +364,14 @@ namespace ProMISe
                 return;
             }
 
-            var base64 = await photoManager.TakePhoto();
-            if (base64 == null)
+            var path = await photoManager.TakePhoto();
+            if (path == null)
             {
                 mainPageViewModel.SpinnerActive = false;
                 return;
             }
 
-            AddCameraPhotoToStackView(new PhotoEntityImage(base64));
+            AddCameraPhotoToStackView(new PhotoEntityImage(path));
             anyPhotoAdded = true;
             mainPageViewModel.SpinnerActive = false;
         }
