@@ -136,7 +136,7 @@ namespace ProMISe
                 Custom.Logger.Log("got new secret", "LoginTrustedDevice");
                 // The tokens element is turned into a dictionary keyed by each child's text.
                 // Duplicate keys would throw.
-                Dictionary<string,JToken> tokensDictionary = responseData["tokens"].ToDictionary(k => ((object)k).ToString(), k => k);
+                Dictionary<string,JToken> tokensDictionary = responseData["tokens"].ToDictionary(k => k.ToString(), k => k);
                 // Exactly one token is required. With none or several, null is returned and the
                 // new secret is dropped without being stored.
                 if (tokensDictionary.Count != 1) return null;
@@ -225,10 +225,10 @@ namespace ProMISe
             String content = await response.Content.ReadAsStringAsync();
             Custom.Logger.Log("Got secret response", "AddTrustedDevice");
             try {
-                JObject data2 = JObject.Parse(content);
+                JObject responseData = JObject.Parse(content);
                 // A body without a secret field makes the indexer return null, and ToString then
                 // throws NullReferenceException. That is not caught here.
-                return data2["secret"].ToString();
+                return responseData["secret"].ToString();
             } catch (JsonReaderException) {
                 Custom.Logger.Log("Unable to parse json", "AddTrustedDevice");
                 return null;
