@@ -194,18 +194,18 @@ namespace ProMISe
         private async Task<Dictionary<string, Dictionary<string,string>>> GetJwtTokensPerUserIdPerUrl(List<string> urls, string email, string password, AuthAPI authApi)
         {
             int len = urls.Count;
-            Task<Dictionary<string, string>>[] promTasksJwt = new Task<Dictionary<string,string>>[len];
+            Task<Dictionary<string, string>>[] jwtTasks = new Task<Dictionary<string,string>>[len];
             Dictionary<string, Dictionary<string,string>> result = new Dictionary<string, Dictionary<string, string>>();
             for (int i = 0; i < len; i++)
             {
-                promTasksJwt[i] = GetJwtTokensPerUserId(urls[i], email, password, authApi);
+                jwtTasks[i] = GetJwtTokensPerUserId(urls[i], email, password, authApi);
             }
 
-            Dictionary<string, string>[] tasks = await Task.WhenAll(promTasksJwt);
+            Dictionary<string, string>[] userIdJwtsPerUrl = await Task.WhenAll(jwtTasks);
             for (int i = 0; i < len; i++)
             {
                 // Add throws on a duplicate url, so the url list must not repeat.
-                result.Add(urls[i], tasks[i]);
+                result.Add(urls[i], userIdJwtsPerUrl[i]);
             }
 
             return result;
@@ -594,7 +594,7 @@ namespace ProMISe
             }
             else
             {
-                string[] results = await Task.WhenAll(translationsByLocaleTask, appLanguagesTask, treeTask);
+                await Task.WhenAll(translationsByLocaleTask, appLanguagesTask, treeTask);
             }
 
             // These tasks have already completed, so awaiting again only reads their results.
