@@ -22,7 +22,7 @@ namespace ProMISe
             DatabaseManager.InitializeDatabase();
 
             Context = new Context();
-            MainPage = (Page)Context.Load();
+            MainPage = Context.Load();
         }
 
         protected override void OnStart()

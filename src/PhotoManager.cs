@@ -112,7 +112,7 @@ namespace ProMISe
             // On Android 13 (Tiramisu) and newer the storage permissions are not requested at all
             // and are treated as granted.
             if (Xamarin.Essentials.DeviceInfo.Platform == Xamarin.Essentials.DevicePlatform.Android
-                    && (int)Android.OS.Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.Tiramisu)
+                    && Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Tiramisu)
             {
                 return true;
             }

@@ -30,7 +30,7 @@ namespace ProMISe.Custom
         {
             // Example: a page 800 high gives 800 / 2 * 0.65 = 260. This assumes MainPage is
             // already laid out, since its Height is 0 or negative before layout.
-            return ((VisualElement)Application.Current.MainPage).Height / 2 * 0.65;
+            return Application.Current.MainPage.Height / 2 * 0.65;
         }
     }
 }

@@ -64,7 +64,7 @@ namespace ProMISe.Custom
 
                 // All rows share one font size, so the row height is the content height divided by
                 // the row count.
-                double childsHeight = ((VisualElement)Content).Height / layout.Children.Count;
+                double childsHeight = Content.Height / layout.Children.Count;
                 double scroll = e.ScrollY + Height / 2;
                 double middle = scroll / childsHeight;
 
@@ -87,7 +87,7 @@ namespace ProMISe.Custom
         /// </summary>
         private double CalculateScrollY()
         {
-            double childsHeight = ((VisualElement)Content).Height / layout.Children.Count;
+            double childsHeight = Content.Height / layout.Children.Count;
             // Centres the row on the viewport. With Number 5, spacing 3, rows 40 high and a view
             // 100 high: 8 * 40 - 50 + 20 = 290.
             return ((Number + spacing) * childsHeight) - Height / 2 + childsHeight / 2;

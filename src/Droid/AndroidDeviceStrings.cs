@@ -9,7 +9,7 @@ namespace ProMISe.Droid
         {
             // Returns the ANDROID_ID secure setting, read through the application context so no
             // activity is needed.
-            return Settings.Secure.GetString((Android.App.Application.Context).ContentResolver, Settings.Secure.AndroidId);
+            return Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Settings.Secure.AndroidId);
         }
 
         public CultureInfo GetLocale()
