@@ -46,10 +46,10 @@ namespace ProMISe.Custom
             // Restarted on every scroll event, so the view snaps to a number only after 300 ms
             // with no scrolling. Elapsed runs off the UI thread, which is why ScrollToNumber
             // marshals to the main thread.
-            var minutesChangeTouchStopTimer = new System.Timers.Timer(300);
-            minutesChangeTouchStopTimer.Elapsed += (s, e) =>
+            var scrollStopTimer = new System.Timers.Timer(300);
+            scrollStopTimer.Elapsed += (s, e) =>
             {
-                minutesChangeTouchStopTimer.Stop();
+                scrollStopTimer.Stop();
                 ScrollToNumber();
             };
 
@@ -77,8 +77,8 @@ namespace ProMISe.Custom
                     Number = 0;
                 else if (Number > layout.Children.Count - 2 * spacing - 1)
                     Number = layout.Children.Count - 2 * spacing - 1;
-                minutesChangeTouchStopTimer.Stop();
-                minutesChangeTouchStopTimer.Start();
+                scrollStopTimer.Stop();
+                scrollStopTimer.Start();
             };
         }
 
