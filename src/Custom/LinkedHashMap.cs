@@ -10,29 +10,29 @@ namespace ProMISe.Custom
     /// </summary>
     public class LinkedHashMap<T, U> : IEnumerable<Tuple<U, T>>
     {
-        private readonly Dictionary<T, LinkedListNode<Tuple<U, T>>> D = new Dictionary<T, LinkedListNode<Tuple<U, T>>>();
-        private readonly LinkedList<Tuple<U, T>> LL = new LinkedList<Tuple<U, T>>();
+        private readonly Dictionary<T, LinkedListNode<Tuple<U, T>>> dictionary = new Dictionary<T, LinkedListNode<Tuple<U, T>>>();
+        private readonly LinkedList<Tuple<U, T>> linkedList = new LinkedList<Tuple<U, T>>();
 
         public U this[T key]
         {
             get
             {
                 // A missing key returns default(U) instead of throwing.
-                return !D.ContainsKey(key) ? default : D[key].Value.Item1;
+                return !dictionary.ContainsKey(key) ? default : dictionary[key].Value.Item1;
             }
             set
             {
                 // Reassigning an existing key moves it to the end of the order.
-                if (D.ContainsKey(key)) //Updating a key's position would be O(n), so just remove and add the node.
-                    LL.Remove(D[key]);
-                D[key] = new LinkedListNode<Tuple<U, T>>(Tuple.Create(value, key));
-                LL.AddLast(D[key]);
+                if (dictionary.ContainsKey(key)) //Updating a key's position would be O(n), so just remove and add the node.
+                    linkedList.Remove(dictionary[key]);
+                dictionary[key] = new LinkedListNode<Tuple<U, T>>(Tuple.Create(value, key));
+                linkedList.AddLast(dictionary[key]);
             }
         }
 
         public bool ContainsKey(T k)
         {
-            return D.ContainsKey(k);
+            return dictionary.ContainsKey(k);
         }
 
         /// <summary>
@@ -42,15 +42,15 @@ namespace ProMISe.Custom
         {
             // The map must not be empty, because First is null on an empty list and the removal
             // throws.
-            LinkedListNode<Tuple<U, T>> node = LL.First;
-            LL.Remove(node);
-            D.Remove(node.Value.Item2);
+            LinkedListNode<Tuple<U, T>> node = linkedList.First;
+            linkedList.Remove(node);
+            dictionary.Remove(node.Value.Item2);
             return node.Value.Item1;
         }
 
         public IEnumerator<Tuple<U, T>> GetEnumerator()
         {
-            return LL.GetEnumerator();
+            return linkedList.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -59,8 +59,8 @@ namespace ProMISe.Custom
         }
 
         /// <summary>
-        /// D and LL always hold the same entries, so either count is valid.
+        /// The dictionary and the linked list always hold the same entries, so either count is valid.
         /// </summary>
-        public int Count => D.Count;
+        public int Count => dictionary.Count;
     }
 }
